@@ -1,0 +1,17 @@
+namespace Xbox360Game4
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            using (Game1 game = new Game1())
+            {
+                game.Components.Add(new StandInPad(game));
+                game.Run();
+            }
+        }
+    }
+}

@@ -564,9 +564,9 @@ namespace Xbox360Game4
             }
         }
         /// <summary>
-        /// Key repeat for the D-pad. A press moves the cursor once while the counter is 0. Holding
-        /// counts frames, and every time the count passes 20 the cursor moves again and the count
-        /// restarts at ±1, so a held direction repeats about every 20 frames.
+        /// Key repeat for the D-pad. The first move of a press is made by the press-edge checks in
+        /// UpdateInput. Holding counts frames, and every time the count passes 20 the cursor moves
+        /// again and the count restarts at ±1, so a held direction repeats about every 20 frames.
         /// </summary>
         private void analogMove()
         {
@@ -577,22 +577,12 @@ namespace Xbox360Game4
                 if ((padselected == 2)) { wekdfsd = GamePad.GetState(PlayerIndex.Two); }
                 if ((padselected == 3)) { wekdfsd = GamePad.GetState(PlayerIndex.Three); }
                 if ((padselected == 4)) { wekdfsd = GamePad.GetState(PlayerIndex.Four); }
-                if (analogCursX == 0)
-                {
-                    if (wekdfsd.IsButtonDown(Buttons.DPadLeft)) { cursX--; stopAlert(); }
-                    if (wekdfsd.IsButtonDown(Buttons.DPadRight)) { cursX++; stopAlert(); }
-                }
-                if (analogCursY == 0)
-                {
-                    if (wekdfsd.IsButtonDown(Buttons.DPadUp)) { cursY--; stopAlert(); }
-                    if (wekdfsd.IsButtonDown(Buttons.DPadDown)) { cursY++; stopAlert(); }
-                }
                 if (wekdfsd.IsButtonDown(Buttons.DPadLeft)) { analogCursX--; }
                 if (wekdfsd.IsButtonDown(Buttons.DPadRight)) { analogCursX++; }
                 if (wekdfsd.IsButtonDown(Buttons.DPadUp)) { analogCursY--; }
                 if (wekdfsd.IsButtonDown(Buttons.DPadDown)) { analogCursY++; }
-                // Releasing both buttons on an axis resets its counter, so the next press moves
-                // immediately.
+                // Releasing both buttons on an axis resets its counter, so the next hold counts
+                // from the start.
                 if ((wekdfsd.IsButtonDown(Buttons.DPadLeft) == false) && (wekdfsd.IsButtonDown(Buttons.DPadRight) == false)) { analogCursX = 0; }
                 if ((wekdfsd.IsButtonDown(Buttons.DPadUp) == false) && (wekdfsd.IsButtonDown(Buttons.DPadDown) == false)) { analogCursY = 0; }
                 if (analogCursX < -20) { cursX--; analogCursX = -1; }
@@ -602,7 +592,8 @@ namespace Xbox360Game4
             }
         }
         /// <summary>
-        /// This is the menu version of the key repeat. It moves the highlighted entry and uses a
+        /// This is the menu version of the key repeat. It moves the highlighted entry of a held
+        /// direction, after the menu's press-edge checks made the first move, and uses a
         /// threshold of 30 frames, so a held direction repeats more slowly than on the grid.
         /// </summary>
         private void analogMoveMenu()
@@ -613,11 +604,6 @@ namespace Xbox360Game4
                 if ((padselected == 2)) { wekdfsd = GamePad.GetState(PlayerIndex.Two); }
                 if ((padselected == 3)) { wekdfsd = GamePad.GetState(PlayerIndex.Three); }
                 if ((padselected == 4)) { wekdfsd = GamePad.GetState(PlayerIndex.Four); }
-                if (analogCursY == 0)
-                {
-                    if (wekdfsd.IsButtonDown(Buttons.DPadUp)) { currentMenuPos--; stopAlert(); }
-                    if (wekdfsd.IsButtonDown(Buttons.DPadDown)) { currentMenuPos++; stopAlert(); }
-                }
                 if (wekdfsd.IsButtonDown(Buttons.DPadUp)) { analogCursY--; stopAlert(); }
                 if (wekdfsd.IsButtonDown(Buttons.DPadDown)) { analogCursY++; stopAlert(); }
                 if ((wekdfsd.IsButtonDown(Buttons.DPadUp) == false) && (wekdfsd.IsButtonDown(Buttons.DPadDown) == false)) { analogCursY = 0; }
@@ -713,8 +699,6 @@ namespace Xbox360Game4
 
                         if (menuDisplay == false)
                         {
-                            // analogMove and the edge checks below can both move the cursor on the
-                            // first frame of a press.
                             analogMove();
                             if (wekdfsd.DPad.Left == ButtonState.Pressed)
                             {

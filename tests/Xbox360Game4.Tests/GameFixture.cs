@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
 namespace Xbox360Game4.Tests
@@ -42,12 +43,13 @@ namespace Xbox360Game4.Tests
                     Pad = new StandInPad(Game);
                     Game.Components.Add(Pad);
                     Game.Run();
+                    failure = new InvalidOperationException("the game exited");
                 }
                 catch (Exception e)
                 {
                     failure = e;
-                    paused.Release();
                 }
+                paused.Release();
             });
             thread.IsBackground = true;
             thread.Start();
@@ -105,6 +107,19 @@ namespace Xbox360Game4.Tests
             Set("currentMenu", 3);
             Set("playMode", false);
             Frame();
+        }
+
+        /// <summary>
+        /// Opens the main menu with Back, with or without a storage device, and puts the highlight on
+        /// an entry.
+        /// </summary>
+        public void Menu(int entry, StorageDevice storage)
+        {
+            Ready();
+            Set("storage_device", storage);
+            Press(Buttons.Back);
+            Assert.True(Get<bool>("menuDisplay"));
+            Set("currentMenuPos", entry);
         }
 
         public T Get<T>(string name) => (T)Field(name).GetValue(Game);

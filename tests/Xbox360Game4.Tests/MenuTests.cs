@@ -16,24 +16,11 @@ namespace Xbox360Game4.Tests
         public MenuTests(GameFixture game) { this.game = game; }
 
         /// <summary>
-        /// Opens the main menu with Back, with or without a storage device, and puts the highlight on
-        /// an entry.
-        /// </summary>
-        private void Menu(int entry, StorageDevice storage)
-        {
-            game.Ready();
-            game.Set("storage_device", storage);
-            game.Press(Buttons.Back);
-            Assert.True(game.Get<bool>("menuDisplay"));
-            game.Set("currentMenuPos", entry);
-        }
-
-        /// <summary>
         /// Chooses Save Song and types the name on the guide's keyboard, which is standard input.
         /// </summary>
         private void Save(string typed)
         {
-            Menu(0, new StorageDevice());
+            game.Menu(0, new StorageDevice());
             Console.SetIn(new StringReader(typed));
             game.Set("AlertTitle", "");
             game.Press(Buttons.A);
@@ -43,7 +30,7 @@ namespace Xbox360Game4.Tests
         [Fact]
         public void BackOpensAndClosesTheMenuAndWithoutStorageOnlyEntriesFromTwoAreReached()
         {
-            Menu(1, null);
+            game.Menu(1, null);
             game.Frame();
             Assert.Equal(6, game.Get<int>("currentMenuPos"));
             game.Press(Buttons.DPadUp);
@@ -65,7 +52,7 @@ namespace Xbox360Game4.Tests
         [Fact]
         public void SetStorageChoosesTheDeviceAndSaveAndLoadBecomeReachable()
         {
-            Menu(2, null);
+            game.Menu(2, null);
             game.Press(Buttons.A);
             Assert.Equal("Storage set", game.Get<string>("AlertTitle"));
             Assert.NotNull(game.Get<StorageDevice>("storage_device"));
@@ -112,7 +99,7 @@ namespace Xbox360Game4.Tests
             try
             {
                 if (Directory.Exists("saves")) { Directory.Delete("saves", true); }
-                Menu(1, new StorageDevice());
+                game.Menu(1, new StorageDevice());
                 game.Press(Buttons.A);
                 Assert.Equal(("No files found", "Save a track first!"),
                     (game.Get<string>("AlertTitle"), game.Get<string>("AlertSubTitle")));
@@ -139,7 +126,7 @@ namespace Xbox360Game4.Tests
             {
                 Guide.SimulateTrialMode = true;
             }
-            Menu(1, new StorageDevice());
+            game.Menu(1, new StorageDevice());
             game.Press(Buttons.A);
             Assert.Equal(1, game.Get<int>("currentMenu"));
             game.Press(Buttons.B);
@@ -150,7 +137,7 @@ namespace Xbox360Game4.Tests
         public void ClearSongEmptiesEveryTrack()
         {
             game.Get<int[,]>("songData")[5, 6] = 2;
-            Menu(3, null);
+            game.Menu(3, null);
             game.Press(Buttons.A);
             Assert.All(game.Get<int[,]>("songData").Cast<int>().Take(128 * 7), cell => Assert.Equal(-1, cell));
             Assert.Equal("Song cleared", game.Get<string>("AlertTitle"));

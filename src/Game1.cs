@@ -520,12 +520,13 @@ namespace Xbox360Game4
                 {
                     // Advance one block and wrap to 0 after songEnd. If the new block is outside
                     // the 16 visible columns, the view recentres so the block sits about 8 columns
-                    // in, clamped at 0.
+                    // in, clamped to 0..112.
                     currentPos += 1;
                     if (currentPos > songEnd) { currentPos = 0; }
                     if (currentPos > offset + 14) { offset = currentPos - 8; }
                     if (currentPos < offset) { offset = currentPos - 8; }
                     if (offset < 0) offset = 0;
+                    if (offset > 112) offset = 112;
                     // Each non-empty cell starts its loop once at full volume with no pitch or pan
                     // change. Lead 1 and Lead 2 share the lead bank, and Bass 1 and Bass 2 share
                     // the bass bank.

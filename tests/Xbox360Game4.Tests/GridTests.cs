@@ -141,7 +141,7 @@ namespace Xbox360Game4.Tests
             song[14, 2] = 34;
             song[14, 3] = 27;
             song[14, 5] = 22;
-            song[20, 0] = 1;
+            song[127, 0] = 1;
             string[] tracks = { "currentlyPlayingBreak", "currentlyPlayingLeadchan1", "currentlyPlayingLeadchan2",
                 "currentlyPlayingBasschan1", "currentlyPlayingBasschan2", "currentlyPlayingAtmos" };
             foreach (string track in tracks) { game.Set(track, null); }
@@ -158,8 +158,9 @@ namespace Xbox360Game4.Tests
             game.Set("interval", 0.001f);
             game.Frame();
             Assert.Equal((15, 7), (game.Get<int>("currentPos"), game.Get<int>("offset")));
-            game.Frames(5);
-            Assert.Equal(20, game.Get<int>("currentPos"));
+            game.Set("currentPos", 126);
+            game.Frame();
+            Assert.Equal((127, 112), (game.Get<int>("currentPos"), game.Get<int>("offset")));
             game.Frame();
             Assert.Equal((0, 0), (game.Get<int>("currentPos"), game.Get<int>("offset")));
             game.Set("interval", 7056f);

@@ -1130,6 +1130,9 @@ namespace Xbox360Game4
                                     }
                                 }
 
+                                // A held direction, moved by analogMoveMenu, scrolls the same way.
+                                if (currentMenuPos < 0) { currentMenuPos = 0; fileoffset -= 1; }
+                                if (currentMenuPos > 17) { currentMenuPos = 17; fileoffset += 1; }
                                 // fileoffset stays within 0..mxfiles, and the highlight is pulled
                                 // back one row whenever it points past the last file.
                                 if (fileoffset > mxfiles) { fileoffset = mxfiles; }
@@ -1513,7 +1516,7 @@ namespace Xbox360Game4
                                 }
                             }
                         }
-                        catch{setAlert("Could not load", "Access Error", padselected, 385, 590);}
+                        catch { if (container != null) { container.Dispose(); } setAlert("Could not load", "Access Error", padselected, 385, 590); }
                     }
                 }
                 else
@@ -1555,12 +1558,14 @@ namespace Xbox360Game4
                                 if (!File.Exists(filename))
                                 {
                                     setAlert("Failed to load", "File doesn't exist", padselected, 385, 590);
+                                    container.Dispose();
+                                    return;
                                 }
                                 // The file holds one integer per line, track by track: 128 blocks
                                 // for track 0, then for track 1, and so on up to track 6, 896
                                 // lines in all. This order must match DoSaveGame.
-                                FileStream fs = new FileStream(filename, FileMode.Open);
-                                StreamReader str = new StreamReader(fs);
+                                using FileStream fs = new FileStream(filename, FileMode.Open);
+                                using StreamReader str = new StreamReader(fs);
                                 for (int x = 0; x <= 6; x++)
                                 {
                                     for (int y = 0; y <= 127; y++)
@@ -1590,7 +1595,7 @@ namespace Xbox360Game4
                                 setAlert("Song load failed", "Container issue", padselected, 385, 590);
                             }
                         }
-                        catch { setAlert("Song load failed", "Container issue", padselected, 385, 590); }
+                        catch { if (container != null) { container.Dispose(); } setAlert("Song load failed", "Container issue", padselected, 385, 590); }
                     }
                 }
             }
@@ -1635,8 +1640,8 @@ namespace Xbox360Game4
                                 // songName has already been filtered to the whitelist, so it is
                                 // used directly as the file name.
                                 string filename = Path.Combine(container.Path, this.songName + ".EZF");
-                                FileStream fs = new FileStream(filename, FileMode.Create);
-                                StreamWriter str = new StreamWriter(fs);
+                                using FileStream fs = new FileStream(filename, FileMode.Create);
+                                using StreamWriter str = new StreamWriter(fs);
                                 for (int x = 0; x <= 6; x++)
                                 {
                                     for (int y = 0; y <= 127; y++)
@@ -1661,7 +1666,7 @@ namespace Xbox360Game4
                                 container.Dispose();
                                 do { } while (!(container.IsDisposed));
                             }
-                            catch { setAlert("Song load failed", "Container issue", padselected, 385, 590); }
+                            catch { if (container != null) { container.Dispose(); } setAlert("Song load failed", "Container issue", padselected, 385, 590); }
                         }
                         else
                         {

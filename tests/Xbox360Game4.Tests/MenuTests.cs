@@ -133,6 +133,81 @@ namespace Xbox360Game4.Tests
             Assert.Equal((3, false), (game.Get<int>("currentMenu"), game.Get<bool>("menuDisplay")));
         }
 
+        /// <summary>
+        /// Empties the storage folder, writes these files into it, and opens the file list.
+        /// </summary>
+        private void List(params string[] names)
+        {
+            if (Directory.Exists("saves")) { Directory.Delete("saves", true); }
+            Directory.CreateDirectory("saves");
+            foreach (string name in names) { File.WriteAllText(Path.Combine("saves", name + ".EZF"), ""); }
+            game.Menu(1, new StorageDevice());
+            game.Press(Buttons.A);
+        }
+
+        [Fact]
+        public void AFailedLoadListingOrSaveClosesTheContainerSoStorageStillWorks()
+        {
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                List("Gone");
+                File.Delete(Path.Combine("saves", "Gone.EZF"));
+                game.Press(Buttons.A);
+                Assert.Equal(("Failed to load", "File doesn't exist"),
+                    (game.Get<string>("AlertTitle"), game.Get<string>("AlertSubTitle")));
+                Assert.True(game.Get<StorageContainer>("container").IsDisposed);
+
+                List("Bad");
+                File.WriteAllText(Path.Combine("saves", "Bad.EZF"), "not a number\n");
+                game.Press(Buttons.A);
+                Assert.Equal("Song load failed", game.Get<string>("AlertTitle"));
+                Assert.True(game.Get<StorageContainer>("container").IsDisposed);
+
+                List(Enumerable.Range(0, 1025).Select(i => "Song " + i).ToArray());
+                Assert.Equal("Access Error", game.Get<string>("AlertSubTitle"));
+                Assert.True(game.Get<StorageContainer>("container").IsDisposed);
+
+                Directory.CreateDirectory(Path.Combine("saves", "Folder.EZF"));
+                Save("Folder\n");
+                Assert.Equal("Container issue", game.Get<string>("AlertSubTitle"));
+                Assert.True(game.Get<StorageContainer>("container").IsDisposed);
+                Save("Kept\n");
+                Assert.Equal("Song saved", game.Get<string>("AlertTitle"));
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
+        [Fact]
+        public void HoldingTheDPadInTheFileListScrollsItAndKeepsTheHighlightOnTheList()
+        {
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                List(Enumerable.Range(10, 20).Select(i => "Song " + i).ToArray());
+                Assert.Equal((4, 19), (game.Get<int>("currentMenu"), game.Get<int>("mxfiles")));
+                game.Set("currentMenuPos", 17);
+                game.Frames(40, Buttons.DPadDown);
+                Assert.Equal((17, 2), (game.Get<int>("currentMenuPos"), game.Get<int>("fileoffset")));
+                game.Frame();
+                game.Set("currentMenuPos", 0);
+                game.Set("fileoffset", 0);
+                game.Frames(40, Buttons.DPadUp);
+                Assert.Equal((0, 0), (game.Get<int>("currentMenuPos"), game.Get<int>("fileoffset")));
+                string first = game.Get<string[]>("fileList")[0];
+                game.Press(Buttons.A);
+                Assert.Equal(("Song loaded", first.Substring(6, first.Length - 10)),
+                    (game.Get<string>("AlertTitle"), game.Get<string>("AlertSubTitle")));
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
         [Fact]
         public void ClearSongEmptiesEveryTrack()
         {

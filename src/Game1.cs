@@ -574,18 +574,18 @@ namespace Xbox360Game4
             if ((padselected > 0))
             {
 
-                GamePadState wekdfsd = GamePad.GetState(PlayerIndex.One);
-                if ((padselected == 2)) { wekdfsd = GamePad.GetState(PlayerIndex.Two); }
-                if ((padselected == 3)) { wekdfsd = GamePad.GetState(PlayerIndex.Three); }
-                if ((padselected == 4)) { wekdfsd = GamePad.GetState(PlayerIndex.Four); }
-                if (wekdfsd.IsButtonDown(Buttons.DPadLeft)) { analogCursX--; }
-                if (wekdfsd.IsButtonDown(Buttons.DPadRight)) { analogCursX++; }
-                if (wekdfsd.IsButtonDown(Buttons.DPadUp)) { analogCursY--; }
-                if (wekdfsd.IsButtonDown(Buttons.DPadDown)) { analogCursY++; }
+                GamePadState padState = GamePad.GetState(PlayerIndex.One);
+                if ((padselected == 2)) { padState = GamePad.GetState(PlayerIndex.Two); }
+                if ((padselected == 3)) { padState = GamePad.GetState(PlayerIndex.Three); }
+                if ((padselected == 4)) { padState = GamePad.GetState(PlayerIndex.Four); }
+                if (padState.IsButtonDown(Buttons.DPadLeft)) { analogCursX--; }
+                if (padState.IsButtonDown(Buttons.DPadRight)) { analogCursX++; }
+                if (padState.IsButtonDown(Buttons.DPadUp)) { analogCursY--; }
+                if (padState.IsButtonDown(Buttons.DPadDown)) { analogCursY++; }
                 // Releasing both buttons on an axis resets its counter, so the next hold counts
                 // from the start.
-                if ((wekdfsd.IsButtonDown(Buttons.DPadLeft) == false) && (wekdfsd.IsButtonDown(Buttons.DPadRight) == false)) { analogCursX = 0; }
-                if ((wekdfsd.IsButtonDown(Buttons.DPadUp) == false) && (wekdfsd.IsButtonDown(Buttons.DPadDown) == false)) { analogCursY = 0; }
+                if ((padState.IsButtonDown(Buttons.DPadLeft) == false) && (padState.IsButtonDown(Buttons.DPadRight) == false)) { analogCursX = 0; }
+                if ((padState.IsButtonDown(Buttons.DPadUp) == false) && (padState.IsButtonDown(Buttons.DPadDown) == false)) { analogCursY = 0; }
                 if (analogCursX < -20) { cursX--; analogCursX = -1; }
                 if (analogCursX > 20) { cursX++; analogCursX = 1; }
                 if (analogCursY < -20) { cursY--; analogCursY = -1; }
@@ -601,13 +601,13 @@ namespace Xbox360Game4
         {
             if ((padselected > 0))
             {
-                GamePadState wekdfsd = GamePad.GetState(PlayerIndex.One);
-                if ((padselected == 2)) { wekdfsd = GamePad.GetState(PlayerIndex.Two); }
-                if ((padselected == 3)) { wekdfsd = GamePad.GetState(PlayerIndex.Three); }
-                if ((padselected == 4)) { wekdfsd = GamePad.GetState(PlayerIndex.Four); }
-                if (wekdfsd.IsButtonDown(Buttons.DPadUp)) { analogCursY--; stopAlert(); }
-                if (wekdfsd.IsButtonDown(Buttons.DPadDown)) { analogCursY++; stopAlert(); }
-                if ((wekdfsd.IsButtonDown(Buttons.DPadUp) == false) && (wekdfsd.IsButtonDown(Buttons.DPadDown) == false)) { analogCursY = 0; }
+                GamePadState padState = GamePad.GetState(PlayerIndex.One);
+                if ((padselected == 2)) { padState = GamePad.GetState(PlayerIndex.Two); }
+                if ((padselected == 3)) { padState = GamePad.GetState(PlayerIndex.Three); }
+                if ((padselected == 4)) { padState = GamePad.GetState(PlayerIndex.Four); }
+                if (padState.IsButtonDown(Buttons.DPadUp)) { analogCursY--; stopAlert(); }
+                if (padState.IsButtonDown(Buttons.DPadDown)) { analogCursY++; stopAlert(); }
+                if ((padState.IsButtonDown(Buttons.DPadUp) == false) && (padState.IsButtonDown(Buttons.DPadDown) == false)) { analogCursY = 0; }
                 if (analogCursY < -30) { currentMenuPos--; analogCursY = -1; }
                 if (analogCursY > 30) { currentMenuPos++; analogCursY = 1; }
             }
@@ -620,30 +620,30 @@ namespace Xbox360Game4
             {
                 if ((this.padselected > 0))
                 {
-                    GamePadState wekdfsd = GamePad.GetState(PlayerIndex.One);
+                    GamePadState padState = GamePad.GetState(PlayerIndex.One);
 
                     if ((this.padselected == 2))
                     {
-                        wekdfsd = GamePad.GetState(PlayerIndex.Two);
+                        padState = GamePad.GetState(PlayerIndex.Two);
                     }
                     if ((this.padselected == 3))
                     {
-                        wekdfsd = GamePad.GetState(PlayerIndex.Three);
+                        padState = GamePad.GetState(PlayerIndex.Three);
 
                     }
                     if ((this.padselected == 4))
                     {
-                        wekdfsd = GamePad.GetState(PlayerIndex.Four);
+                        padState = GamePad.GetState(PlayerIndex.Four);
 
                     }
                     // Input is only read while the active pad reports connected.
                     // previousGamePadState is updated only in that case, so press edges are
                     // measured against the last connected frame.
-                    if (wekdfsd.IsConnected)
+                    if (padState.IsConnected)
                     {
                         // X and Back act only on the press edge, so holding them does not toggle
                         // every frame.
-                        if (wekdfsd.Buttons.X == ButtonState.Pressed)
+                        if (padState.Buttons.X == ButtonState.Pressed)
                         {
                             if (previousGamePadState.Buttons.X == ButtonState.Released)
                             {
@@ -657,7 +657,7 @@ namespace Xbox360Game4
                                 }
                             }
                         }
-                        if (wekdfsd.Buttons.Back == ButtonState.Pressed)
+                        if (padState.Buttons.Back == ButtonState.Pressed)
                         {
                             if (previousGamePadState.Buttons.Back == ButtonState.Released)
                             {
@@ -668,13 +668,13 @@ namespace Xbox360Game4
                         // The left trigger scrolls left by up to 10 blocks per frame at full pull
                         // and puts the cursor on the first visible column. The offset is clamped
                         // at 0.
-                        if (wekdfsd.Triggers.Left > 0)
+                        if (padState.Triggers.Left > 0)
                         {
                             if (offset > 0)
                             {
                                 stopAlert();
                                 cursX = 0;
-                                offset = Convert.ToInt32(offset - (wekdfsd.Triggers.Left * 10));
+                                offset = Convert.ToInt32(offset - (padState.Triggers.Left * 10));
                                 if (offset < 0) { offset = 0; }
                             }
                         }
@@ -683,46 +683,46 @@ namespace Xbox360Game4
                         // The right trigger scrolls right and puts the cursor on the last visible
                         // column. The offset is capped at 112, so the view ends at block 127 (112
                         // + 15).
-                        if (wekdfsd.Triggers.Right > 0)
+                        if (padState.Triggers.Right > 0)
                         {
                             if (offset < 112)
                             {
                                 stopAlert();
                                 cursX = 15;
-                                offset = Convert.ToInt32(offset + (wekdfsd.Triggers.Right * 10));
+                                offset = Convert.ToInt32(offset + (padState.Triggers.Right * 10));
                                 if (offset > 112) { offset = 112; }
                             }
                         }
                         // The raw right-trigger value is kept in dbgtxt.
-                        dbgtxt = Convert.ToString(wekdfsd.Triggers.Right);
+                        dbgtxt = Convert.ToString(padState.Triggers.Right);
 
 
 
                         if (menuDisplay == false)
                         {
                             analogMove();
-                            if (wekdfsd.DPad.Left == ButtonState.Pressed)
+                            if (padState.DPad.Left == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.DPad.Left == ButtonState.Released)
                                 {
                                     cursX -= 1; stopAlert();
                                 }
                             }
-                            if (wekdfsd.DPad.Right == ButtonState.Pressed)
+                            if (padState.DPad.Right == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.DPad.Right == ButtonState.Released)
                                 {
                                     cursX += 1; stopAlert();
                                 }
                             }
-                            if (wekdfsd.DPad.Up == ButtonState.Pressed)
+                            if (padState.DPad.Up == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.DPad.Up == ButtonState.Released)
                                 {
                                     cursY -= 1; stopAlert();
                                 }
                             }
-                            if (wekdfsd.DPad.Down == ButtonState.Pressed)
+                            if (padState.DPad.Down == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.DPad.Down == ButtonState.Released)
                                 {
@@ -750,7 +750,7 @@ namespace Xbox360Game4
                             // bumper counts frames a shoulder button has been held. It goes up
                             // once per button held, so holding both counts twice as fast. It
                             // resets only when both are released.
-                            if (wekdfsd.Buttons.RightShoulder == ButtonState.Pressed)
+                            if (padState.Buttons.RightShoulder == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.RightShoulder == ButtonState.Pressed)
                                 {
@@ -758,7 +758,7 @@ namespace Xbox360Game4
                                     stopAlert();
                                 }
                             }
-                            if (wekdfsd.Buttons.LeftShoulder == ButtonState.Pressed)
+                            if (padState.Buttons.LeftShoulder == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.LeftShoulder == ButtonState.Pressed)
                                 {
@@ -766,16 +766,16 @@ namespace Xbox360Game4
                                     stopAlert();
                                 }
                             }
-                            if (wekdfsd.Buttons.LeftShoulder == ButtonState.Released)
+                            if (padState.Buttons.LeftShoulder == ButtonState.Released)
                             {
-                                if (wekdfsd.Buttons.RightShoulder == ButtonState.Released)
+                                if (padState.Buttons.RightShoulder == ButtonState.Released)
                                 {
                                     bumper = 0;
                                 }
                             }
                             // A held bumper steps the pattern again each time the count passes 20,
                             // giving auto-repeat through the patterns.
-                            if (wekdfsd.Buttons.RightShoulder == ButtonState.Pressed)
+                            if (padState.Buttons.RightShoulder == ButtonState.Pressed)
                             {
                                 if ((bumper > 20))
                                 {
@@ -790,7 +790,7 @@ namespace Xbox360Game4
                             }
                             // A fresh press of the right bumper steps the pattern once. The
                             // held-repeat path above handles longer holds.
-                            if (wekdfsd.Buttons.RightShoulder == ButtonState.Pressed)
+                            if (padState.Buttons.RightShoulder == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.RightShoulder == ButtonState.Released)
                                 {
@@ -799,7 +799,7 @@ namespace Xbox360Game4
                                     currentPattern[ctype] = songData[cursX + offset, cursY];
                                 }
                             }
-                            if (wekdfsd.Buttons.LeftShoulder == ButtonState.Pressed)
+                            if (padState.Buttons.LeftShoulder == ButtonState.Pressed)
                             {
                                 if ((bumper > 20))
                                 {
@@ -814,7 +814,7 @@ namespace Xbox360Game4
                                 }
                             }
                             // A fresh press of the left bumper steps the pattern back once.
-                            if (wekdfsd.Buttons.LeftShoulder == ButtonState.Pressed)
+                            if (padState.Buttons.LeftShoulder == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.LeftShoulder == ButtonState.Released)
                                 {
@@ -826,7 +826,7 @@ namespace Xbox360Game4
                             }
                             // Releasing Y stops the audition, so a pattern plays only while Y is
                             // held.
-                            if (wekdfsd.Buttons.Y == ButtonState.Released)
+                            if (padState.Buttons.Y == ButtonState.Released)
                             {
                                 if (previousGamePadState.Buttons.Y == ButtonState.Pressed)
                                 {
@@ -835,7 +835,7 @@ namespace Xbox360Game4
                             }
                             // Pressing Y auditions the cell under the cursor from the bank of its
                             // row. Empty cells play nothing.
-                            if (wekdfsd.Buttons.Y == ButtonState.Pressed)
+                            if (padState.Buttons.Y == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.Y == ButtonState.Released)
                                 {
@@ -873,7 +873,7 @@ namespace Xbox360Game4
                             }
                             // B empties the cell under the cursor. songEnd is recomputed at the
                             // start of the next Update.
-                            if (wekdfsd.Buttons.B == ButtonState.Pressed)
+                            if (padState.Buttons.B == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.B == ButtonState.Released)
                                 {
@@ -883,7 +883,7 @@ namespace Xbox360Game4
                             }
                             // A writes the bank's current pattern into the cell, or -1 if none has
                             // been chosen yet.
-                            if (wekdfsd.Buttons.A == ButtonState.Pressed)
+                            if (padState.Buttons.A == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.A == ButtonState.Released)
                                 {
@@ -891,7 +891,7 @@ namespace Xbox360Game4
                                     stopAlert();
                                 }
                             }
-                            if (wekdfsd.Buttons.Start == ButtonState.Pressed)
+                            if (padState.Buttons.Start == ButtonState.Pressed)
                             {
                                 if (previousGamePadState.Buttons.Start == ButtonState.Released)
                                 {
@@ -930,7 +930,7 @@ namespace Xbox360Game4
                             // opens the marketplace.
                             if ((currentMenu == 1))
                             {
-                                if (wekdfsd.Buttons.B == ButtonState.Pressed)
+                                if (padState.Buttons.B == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.Buttons.B == ButtonState.Released)
                                     {
@@ -938,7 +938,7 @@ namespace Xbox360Game4
                                         currentMenu = 3;
                                     }
                                 }
-                                if (wekdfsd.Buttons.Y == ButtonState.Pressed)
+                                if (padState.Buttons.Y == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.Buttons.Y == ButtonState.Released)
                                     {
@@ -950,7 +950,7 @@ namespace Xbox360Game4
                             }
                             if ((currentMenu == 3))
                             {
-                                if (wekdfsd.Buttons.B == ButtonState.Pressed)
+                                if (padState.Buttons.B == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.Buttons.B == ButtonState.Released)
                                     {
@@ -961,7 +961,7 @@ namespace Xbox360Game4
                                     }
                                 }
                                 analogMoveMenu();
-                                if (wekdfsd.DPad.Up == ButtonState.Pressed)
+                                if (padState.DPad.Up == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.DPad.Up == ButtonState.Released)
                                     {
@@ -969,7 +969,7 @@ namespace Xbox360Game4
                                         stopAlert();
                                     }
                                 }
-                                if (wekdfsd.DPad.Down == ButtonState.Pressed)
+                                if (padState.DPad.Down == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.DPad.Down == ButtonState.Released)
                                     {
@@ -998,7 +998,7 @@ namespace Xbox360Game4
                                     }
                                 }
 
-                                if (wekdfsd.Buttons.A == ButtonState.Pressed)
+                                if (padState.Buttons.A == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.Buttons.A == ButtonState.Released)
                                     {
@@ -1090,7 +1090,7 @@ namespace Xbox360Game4
                             if ((currentMenu == 4) && (justEnteredFile == false))
                             {
 
-                                if (wekdfsd.Buttons.B == ButtonState.Pressed)
+                                if (padState.Buttons.B == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.Buttons.B == ButtonState.Released)
                                     {
@@ -1103,7 +1103,7 @@ namespace Xbox360Game4
                                 analogMoveMenu();
                                 // The highlight moves within 18 visible rows (0..17). Moving past
                                 // the top or bottom scrolls fileoffset instead.
-                                if (wekdfsd.DPad.Up == ButtonState.Pressed)
+                                if (padState.DPad.Up == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.DPad.Up == ButtonState.Released)
                                     {
@@ -1116,7 +1116,7 @@ namespace Xbox360Game4
                                         }
                                     }
                                 }
-                                if (wekdfsd.DPad.Down == ButtonState.Pressed)
+                                if (padState.DPad.Down == ButtonState.Pressed)
                                 {
                                     if (previousGamePadState.DPad.Down == ButtonState.Released)
                                     {
@@ -1139,9 +1139,9 @@ namespace Xbox360Game4
                                 if (fileoffset < 0) { fileoffset = 0; }
 
                                 if (fileoffset + currentMenuPos > mxfiles) { currentMenuPos--; }
-                                if ((wekdfsd.Buttons.A == ButtonState.Pressed))
+                                if ((padState.Buttons.A == ButtonState.Pressed))
                                 {
-                                    if (wekdfsd.Buttons.A == ButtonState.Pressed)
+                                    if (padState.Buttons.A == ButtonState.Pressed)
                                     {
                                         if (previousGamePadState.Buttons.A == ButtonState.Released)
                                         {
@@ -1158,7 +1158,7 @@ namespace Xbox360Game4
                         #endregion
                         // Saved after all handlers so each "Pressed now, Released before" check
                         // sees exactly one frame of history.
-                        previousGamePadState = wekdfsd;
+                        previousGamePadState = padState;
                         justEnteredFile = false;
                     }
                     // If the active pad disconnects, the pad and its storage are released, and the

@@ -26,7 +26,7 @@ namespace Xbox360Game4
         /// Length of one timeline block in milliseconds. The playback clock, the position indicator
         /// and the drift correction are all measured against it.
         /// </summary>
-        float interval = (float)7056;
+        float interval = 7056f;
         private int currentMenuPos;
         private int fileoffset;
         private float timeMissed = 0;
@@ -109,8 +109,8 @@ namespace Xbox360Game4
         string[] fileList = new string[1024];
         private int mxfiles = -1;
         private int mxmenu;
-        private float bg1speed = (float)0.3;
-        private float bg2speed = (float)0.89;
+        private float bg1speed = 0.3f;
+        private float bg2speed = 0.89f;
         private float bg1pos = 0;
         private float bg2pos = 0;
         private Texture2D menuBG;
@@ -905,8 +905,8 @@ namespace Xbox360Game4
                                         this.currentPos = offset + cursX - 1;
                                         this.playMode = true;
                                         this.timer = interval + 1;
-                                        this.bg1speed = (float)4.3;
-                                        this.bg2speed = (float)2.89;
+                                        this.bg1speed = 4.3f;
+                                        this.bg2speed = 2.89f;
                                     }
                                     else
                                     {
@@ -916,8 +916,8 @@ namespace Xbox360Game4
                                         timeMissed = 0;
                                         this.playMode = false;
                                         this.currentPos = -1;
-                                        this.bg1speed = (float)0.3;
-                                        this.bg2speed = (float)0.89;
+                                        this.bg1speed = 0.3f;
+                                        this.bg2speed = 0.89f;
                                     }
                                 }
                             }

@@ -63,7 +63,7 @@ namespace Xbox360Game4
         private Texture2D companylogo;
         private Texture2D blank;
         private Texture2D icon;
-        private Texture2D clm;
+        private Texture2D companylogoMini;
         private Texture2D disk;
         private Texture2D bg;
         private Texture2D help;
@@ -314,7 +314,7 @@ namespace Xbox360Game4
             this.filemenuUnselected = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\file_menu_unselected");
             this.help = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\joypad");
             this.icon = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\icon");
-            this.clm = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\company_logo_mini");
+            this.companylogoMini = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\company_logo_mini");
             this.disk = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\disk");
             this.blank = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\blank");
             this.companylogo = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\company_logo");
@@ -1371,9 +1371,9 @@ namespace Xbox360Game4
         /// space) from the first 30 characters are kept, so a name of "my song!" becomes "my song".
         /// An empty result after filtering refuses the save.
         /// </summary>
-        private void OnShowKeyboardInputSubmit(IAsyncResult rsult)
+        private void OnShowKeyboardInputSubmit(IAsyncResult iasr)
         {
-            string result = Guide.EndShowKeyboardInput(rsult);
+            string result = Guide.EndShowKeyboardInput(iasr);
             if (result == null) { result = ""; }
             string whitelist = "abcdefghijklmnopqrstuvwyxz0192837465QWERTYUIOPASDFGHJKLZXCVBNM_- ";
             if (result != "")
@@ -1525,7 +1525,7 @@ namespace Xbox360Game4
                 }
             }
         }
-        public void DoLoadGame(StorageDevice storagedevice, string filname)
+        public void DoLoadGame(StorageDevice storagedevice, string filename)
         {
             bool isStorageDisposed = true;
             if (container != null)
@@ -1554,7 +1554,6 @@ namespace Xbox360Game4
 
                             if (container != null)
                             {
-                                string filename = filname;
                                 if (!File.Exists(filename))
                                 {
                                     setAlert("Failed to load", "File doesn't exist", padselected, 385, 590);
@@ -2023,12 +2022,12 @@ namespace Xbox360Game4
                 }
                 else
                 {
-                    spriteBatch.Draw(this.clm, loc, Color.White);
+                    spriteBatch.Draw(this.companylogoMini, loc, Color.White);
                 }
             }
             else
             {
-                spriteBatch.Draw(this.clm, loc, Color.White);
+                spriteBatch.Draw(this.companylogoMini, loc, Color.White);
             }
             // Once a pad is active, the "Press X" prompt is removed by matching its title.
             if (this.padselected != 0)

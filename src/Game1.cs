@@ -1796,7 +1796,7 @@ namespace Xbox360Game4
             graphics.GraphicsDevice.Clear(Color.CornflowerBlue);
             spriteBatch.Begin();
 
-            spriteBatch.DrawString(textule, "" + (Convert.ToString(this.currentPos)), Vector2.Zero, Color.Aquamarine);
+            spriteBatch.DrawString(textule, Convert.ToString(this.currentPos), Vector2.Zero, Color.Aquamarine);
             Vector2 loc = new Vector2(0, 0);
             spriteBatch.Draw(this.bg, loc, Color.White);
             this.bg1.Draw(this.spriteBatch);
@@ -1811,23 +1811,23 @@ namespace Xbox360Game4
                 Vector2 loc2 = new Vector2(c * 64 + 128, 112);
                 loc2.X = 168 + (c * 64) + 21;
                 loc2.Y = 100;
-                spriteBatch.DrawString(textule, "" + Convert.ToString(x), loc2, Color.White);
+                spriteBatch.DrawString(textule, Convert.ToString(x), loc2, Color.White);
                 c++;
             }
             Vector2 loc3 = new Vector2(c * 64 + 128, 112);
             loc3.X = 90;
             loc3.Y = 133;
-            spriteBatch.DrawString(textule, "" + "Break", loc3, Color.White);
+            spriteBatch.DrawString(textule, "Break", loc3, Color.White);
             loc3.Y = 165;
-            spriteBatch.DrawString(textule, "" + "Lead 1", loc3, Color.White);
+            spriteBatch.DrawString(textule, "Lead 1", loc3, Color.White);
             loc3.Y = 197;
-            spriteBatch.DrawString(textule, "" + "Lead 2", loc3, Color.White);
+            spriteBatch.DrawString(textule, "Lead 2", loc3, Color.White);
             loc3.Y = 229;
-            spriteBatch.DrawString(textule, "" + "Bass 1", loc3, Color.White);
+            spriteBatch.DrawString(textule, "Bass 1", loc3, Color.White);
             loc3.Y = 261;
-            spriteBatch.DrawString(textule, "" + "Bass 2", loc3, Color.White);
+            spriteBatch.DrawString(textule, "Bass 2", loc3, Color.White);
             loc3.Y = 293;
-            spriteBatch.DrawString(textule, "" + "Atmos", loc3, Color.White);
+            spriteBatch.DrawString(textule, "Atmos", loc3, Color.White);
 
             // Filled cells show the pattern icon with its number in black. Empty cells show the
             // blank tile.
@@ -1842,7 +1842,7 @@ namespace Xbox360Game4
                         spriteBatch.Draw(this.icon, loc4, Color.White);
                         loc4.X = 128 + xpos * 64 + 64;
                         loc4.Y = 128 + y * 32;
-                        spriteBatch.DrawString(textule, "" + (Convert.ToString(songData[x, y])), loc4, Color.Black);
+                        spriteBatch.DrawString(textule, Convert.ToString(songData[x, y]), loc4, Color.Black);
                     }
                     else
                     {
@@ -1857,57 +1857,57 @@ namespace Xbox360Game4
                 Vector2 loch = new Vector2(0, 0);
                 loch.X = 260;
                 loch.Y = 440;
-                spriteBatch.DrawString(largeText, ("" + ("Song name: " + this.songName)), loch, Color.Black);
+                spriteBatch.DrawString(largeText, "Song name: " + this.songName, loch, Color.Black);
                 loch.Y = 470;
-                spriteBatch.DrawString(largeText, ("" + ("Song Loop Point: " + Convert.ToString(this.songEnd))), loch, Color.Black);
+                spriteBatch.DrawString(largeText, "Song Loop Point: " + Convert.ToString(this.songEnd), loch, Color.Black);
                 // The latency figure is shown only while it is under 15. Larger values show
                 // "<n/a>".
                 if (timeAdjust < 15)
                 {
                     loch.Y = 500;
-                    spriteBatch.DrawString(largeText, ("" + ("Latency Correction: " + Convert.ToString(timeAdjust))), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Latency Correction: " + Convert.ToString(timeAdjust), loch, Color.Black);
                 }
                 else
                 {
                     loch.Y = 500;
-                    spriteBatch.DrawString(largeText, ("" + ("Latency Correction: " + "<n/a>")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Latency Correction: <n/a>", loch, Color.Black);
                 }
                 loch.Y = 530;
-                spriteBatch.DrawString(largeText, ("" + ("Current Block: " + Convert.ToString(this.cursX + this.offset))), loch, Color.Black);
+                spriteBatch.DrawString(largeText, "Current Block: " + Convert.ToString(this.cursX + this.offset), loch, Color.Black);
                 if (songData[cursX + offset, cursY] == -1)
                 {
                     loch.Y = 560;
-                    spriteBatch.DrawString(largeText, ("" + ("Selected Pattern: blank")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Selected Pattern: blank", loch, Color.Black);
                 }
                 else
                 {
                     loch.Y = 560;
-                    spriteBatch.DrawString(largeText, ("" + ("Selected Pattern: " + Convert.ToString(songData[cursX + offset, cursY]))), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Selected Pattern: " + Convert.ToString(songData[cursX + offset, cursY]), loch, Color.Black);
                 }
                 loch.Y = 590;
                 if (cursY == 0)
                 {
-                    spriteBatch.DrawString(largeText, ("" + ("Editing Break")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Editing Break", loch, Color.Black);
                 }
                 if (cursY == 1)
                 {
-                    spriteBatch.DrawString(largeText, ("" + ("Editing Lead 1")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Editing Lead 1", loch, Color.Black);
                 }
                 if (cursY == 2)
                 {
-                    spriteBatch.DrawString(largeText, ("" + ("Editing Lead 2")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Editing Lead 2", loch, Color.Black);
                 }
                 if (cursY == 3)
                 {
-                    spriteBatch.DrawString(largeText, ("" + ("Editing Bass 1")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Editing Bass 1", loch, Color.Black);
                 }
                 if (cursY == 4)
                 {
-                    spriteBatch.DrawString(largeText, ("" + ("Editing Bass 2")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Editing Bass 2", loch, Color.Black);
                 }
                 if (cursY == 5)
                 {
-                    spriteBatch.DrawString(largeText, ("" + ("Editing Atmosphere")), loch, Color.Black);
+                    spriteBatch.DrawString(largeText, "Editing Atmosphere", loch, Color.Black);
                 }
                 // The trial clock counts down from 240 seconds of real time since start.
                 if (Guide.IsTrialMode == true)

@@ -308,28 +308,28 @@ namespace Xbox360Game4
                 loopAtmos[i] = Content.Load<SoundEffect>("Audio\\Atmos\\LIMITED_0" + Convert.ToString(i));
             }
 
-            this.menuSelected = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\menu_selected");
-            this.menuUnselected = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\menu_unselected");
-            this.filemenuSelected = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\file_menu_selected");
-            this.filemenuUnselected = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\file_menu_unselected");
-            this.help = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\joypad");
-            this.icon = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\icon");
-            this.companylogoMini = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\company_logo_mini");
-            this.disk = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\disk");
-            this.blank = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\blank");
-            this.companylogo = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\company_logo");
-            this.trialadvert = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\trial");
-            this.trialadvert2 = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\trial2");
-            this.AlertBG = Content.Load<Texture2D>("Interface\\\\Alert\\alert_bg");
-            this.AlertPlayer1 = Content.Load<Texture2D>("Interface\\\\Alert\\alert_player1");
-            this.AlertPlayer2 = Content.Load<Texture2D>("Interface\\\\Alert\\alert_player2");
-            this.AlertPlayer3 = Content.Load<Texture2D>("Interface\\\\Alert\\alert_player3");
-            this.AlertPlayer4 = Content.Load<Texture2D>("Interface\\\\Alert\\alert_player4");
+            this.menuSelected = Content.Load<Texture2D>("Interface\\GuiImages\\menu_selected");
+            this.menuUnselected = Content.Load<Texture2D>("Interface\\GuiImages\\menu_unselected");
+            this.filemenuSelected = Content.Load<Texture2D>("Interface\\GuiImages\\file_menu_selected");
+            this.filemenuUnselected = Content.Load<Texture2D>("Interface\\GuiImages\\file_menu_unselected");
+            this.help = Content.Load<Texture2D>("Interface\\GuiImages\\joypad");
+            this.icon = Content.Load<Texture2D>("Interface\\GuiImages\\icon");
+            this.companylogoMini = Content.Load<Texture2D>("Interface\\GuiImages\\company_logo_mini");
+            this.disk = Content.Load<Texture2D>("Interface\\GuiImages\\disk");
+            this.blank = Content.Load<Texture2D>("Interface\\GuiImages\\blank");
+            this.companylogo = Content.Load<Texture2D>("Interface\\GuiImages\\company_logo");
+            this.trialadvert = Content.Load<Texture2D>("Interface\\GuiImages\\trial");
+            this.trialadvert2 = Content.Load<Texture2D>("Interface\\GuiImages\\trial2");
+            this.AlertBG = Content.Load<Texture2D>("Interface\\Alert\\alert_bg");
+            this.AlertPlayer1 = Content.Load<Texture2D>("Interface\\Alert\\alert_player1");
+            this.AlertPlayer2 = Content.Load<Texture2D>("Interface\\Alert\\alert_player2");
+            this.AlertPlayer3 = Content.Load<Texture2D>("Interface\\Alert\\alert_player3");
+            this.AlertPlayer4 = Content.Load<Texture2D>("Interface\\Alert\\alert_player4");
 
             // menuBG keeps the menu image. bg is then replaced by the main background on the next
             // line.
-            this.bg = this.menuBG = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\menubg");
-            this.bg = Content.Load<Texture2D>("Interface\\\\GuiImages\\\\bg");
+            this.bg = this.menuBG = Content.Load<Texture2D>("Interface\\GuiImages\\menubg");
+            this.bg = Content.Load<Texture2D>("Interface\\GuiImages\\bg");
             // The logo sits 200 pixels in from the right edge of the 1280-wide back buffer.
             this.logo.Position.X = 1280 - 200;
             this.logo.Position.Y = 10;
